@@ -1,0 +1,34 @@
+using Authentication.BusinessObjects.Interface;
+using Newtonsoft.Json.Linq;
+using System.Diagnostics.CodeAnalysis;
+namespace Authentication.BusinessObjects.Implementation
+{
+    /// <summary>
+    /// Api response
+    /// </summary>
+    [ExcludeFromCodeCoverage]
+    public class ApiResponse : IApiResponse
+    {
+        /// <summary>
+        /// Gets or sets the code.
+        /// </summary>
+        /// <value>
+        /// The code.
+        /// </value>
+        public int Code { get; set; }
+        /// <summary>
+        /// Gets or sets the message.
+        /// </summary>
+        /// <value>
+        /// The message.
+        /// </value>
+        public string Message { get; set; }
+        /// <summary>
+        /// Gets or sets the response.
+        /// </summary>
+        /// <value>
+        /// The response.
+        /// </value>
+        public JObject Response { get; set; }
+    }
+}
