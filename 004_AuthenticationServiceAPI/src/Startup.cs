@@ -21,6 +21,7 @@ using Microsoft.Extensions.Logging;
 using NLog.Web;
 using NLog.Extensions.Logging;
 using Microsoft.AspNetCore.Diagnostics;
+using Microsoft.AspNetCore.Rewrite;
 using System;
 
 namespace AuthenticationService.API
@@ -100,9 +101,8 @@ namespace AuthenticationService.API
 
 			// NLog is set up after the handlers above, but it is still in place before any request
 			// is served.
-			env.ConfigureNLog("nlog.config");
+			NLogBuilder.ConfigureNLog(Path.Combine(env.ContentRootPath, "nlog.config"));
 			loggerFactory.AddNLog();
-			app.AddNLogWeb();
 
 			app.UseMvc();
 		}

@@ -9,7 +9,7 @@ using AuthenticationService.API.Model;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
-using Swashbuckle.AspNetCore.Examples;
+using Swashbuckle.AspNetCore.Filters;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -53,7 +53,7 @@ namespace AuthenticationService.API.Controllers
         /// <response code="422">Unable to process request with fields in error</response>       
         [AllowAnonymous]
         [HttpPost]
-        [SwaggerRequestExample(typeof(LoginDto), typeof(Model.Examples.UserDtoExample))]
+        [SwaggerRequestExample(typeof(LoginDto), typeof(Model.Examples.LoginDtoExample))]
         public async Task<IActionResult> Authenticate([FromBody, Required] LoginDto loginDto)
         {
             // A missing or unreadable body binds to null; this check returns 400 ahead of the

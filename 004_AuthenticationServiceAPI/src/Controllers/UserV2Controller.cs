@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using AuthenticationService.API.Model;
 using AuthenticationService.API.Model.Examples;
-using AuthenticationService.API.ModelValidation;
 using Authentication.BusinessObjects.Implementation;
 using Authentication.BusinessService.Interface;
 using AutoMapper;
@@ -11,7 +10,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using Overmore.Logging.WebApi.Standard;
-using Swashbuckle.AspNetCore.Examples;
+using Swashbuckle.AspNetCore.Filters;
 
 namespace AuthenticationService.API.Controllers
 {

@@ -5,10 +5,11 @@ using Microsoft.Extensions.DependencyInjection;
 using Swashbuckle.AspNetCore.Swagger;
 using Microsoft.Extensions.PlatformAbstractions;
 using AuthenticationService.API;
-using Swashbuckle.AspNetCore.Examples;
+using Swashbuckle.AspNetCore.Filters;
 using Microsoft.AspNetCore.Mvc.ApiExplorer;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.OpenApi.Models;
 
 namespace AuthenticationService.API.Extensions
 {
@@ -31,10 +32,10 @@ namespace AuthenticationService.API.Extensions
 				// The XML file has to be produced at build time next to the assembly, or
 				// documentation generation fails.
 				c.IncludeXmlComments(XmlCommentsFilePath);
-				c.OperationFilter<ExamplesOperationFilter>();
-				c.OperationFilter<DescriptionOperationFilter>();
+				c.ExampleFilters();
 				c.OperationFilter<AddResponseHeadersFilter>();
 			});
+			services.AddSwaggerExamplesFromAssemblyOf<Startup>();
 		}
 
 		static string XmlCommentsFilePath
@@ -48,9 +49,9 @@ namespace AuthenticationService.API.Extensions
 			}
 		}
 
-		private static Info CreateInfoForApiVersion(ApiVersionDescription description)
+		private static OpenApiInfo CreateInfoForApiVersion(ApiVersionDescription description)
 		{
-			var info = new Info
+			var info = new OpenApiInfo
 			{
 				Title = $"ValribexAuthenticationApi {description.ApiVersion}",
 				Version = description.ApiVersion.ToString(),

@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using Swashbuckle.AspNetCore.Examples;
+using Swashbuckle.AspNetCore.Filters;
 
 namespace AuthenticationService.API.Model.Examples
 {
@@ -7,9 +7,9 @@ namespace AuthenticationService.API.Model.Examples
 	/// This sample body is shown in the documentation for the login call.
 	/// </summary>
 	[ExcludeFromCodeCoverage]
-	public class LoginDtoExample : IExamplesProvider
+	public class LoginDtoExample : IExamplesProvider<LoginDto>
 	{
-		public object GetExamples()
+		public LoginDto GetExamples()
 		{
 			return new LoginDto {
 				Login = "Test123@test.com",

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Swashbuckle.AspNetCore.Examples;
+using Swashbuckle.AspNetCore.Filters;
 
 namespace AuthenticationService.API.Model.Examples
 {
@@ -8,9 +8,9 @@ namespace AuthenticationService.API.Model.Examples
 	/// New values are made on every call, so the documented sample changes each time it is shown.
 	/// </summary>
 	[ExcludeFromCodeCoverage]
-	public class UserDtoExample : IExamplesProvider
+	public class UserDtoExample : IExamplesProvider<UserPostDto>
 	{
-		public object GetExamples()
+		public UserPostDto GetExamples()
 		{
 			return new UserPostDto()
 			{
