@@ -37,6 +37,33 @@ namespace AuthenticationService.API
 		public IConfiguration Configuration { get; }
 
 		/// <summary>
+		/// Registers what Configure and the controllers use, then hands the services to Autofac with the
+		/// business service and repository components.
+		/// </summary>
+		public IServiceProvider ConfigureServices(IServiceCollection services)
+		{
+			services.AddMvc(o => o.EnableEndpointRouting = false).AddNewtonsoftJson();
+			services.AddApiVersioning(o => o.UseApiBehavior = false);
+			services.AddVersionedApiExplorer(o =>
+			{
+				o.GroupNameFormat = "'v'V";
+				o.SubstituteApiVersionInUrl = true;
+			});
+			services.RegisterSwagger();
+			services.AddCors(o => o.AddPolicy("AllowAll", p => p.AllowAnyOrigin().AllowAnyMethod().AllowAnyHeader()));
+			services.AddAuthentication();
+			services.ConfigureDictionary<ResponseCodes>(Configuration.GetSection("ResponseCodes"));
+			services.AddSingleton(new MapperConfiguration(AutoMapping).CreateMapper());
+
+			var containerBuilder = new ContainerBuilder();
+			containerBuilder.Populate(services);
+			RegisterBusinessServiceComponents(containerBuilder);
+			RegisterRepositoryComponents(containerBuilder);
+
+			return new AutofacServiceProvider(containerBuilder.Build());
+		}
+
+		/// <summary>
 		/// Middleware runs in the order it is added here, so moving a line changes which requests
 		/// it sees.
 		/// </summary>

@@ -35,6 +35,7 @@ namespace AuthenticationService.API.Extensions
 				c.ExampleFilters();
 				c.OperationFilter<AddResponseHeadersFilter>();
 			});
+			services.AddSwaggerGenNewtonsoftSupport();
 			services.AddSwaggerExamplesFromAssemblyOf<Startup>();
 		}
 

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using AuthenticationService.API;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Authentication.Tests
+{
+    /// <summary>
+    /// The service as Program builds it, on a free local port.
+    /// </summary>
+    public class ServiceFixture : IDisposable
+    {
+        readonly IWebHost _host;
+
+        public HttpClient Client { get; }
+
+        public ServiceFixture()
+        {
+            _host = Program.CreateWebHostBuilder(new string[0])
+                .UseEnvironment("Local")
+                .UseContentRoot(AppContext.BaseDirectory)
+                .UseUrls("http://127.0.0.1:0")
+                .Build();
+            _host.Start();
+            string address = _host.ServerFeatures.Get<IServerAddressesFeature>().Addresses.First();
+            Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(address) };
+        }
+
+        public async Task<(HttpStatusCode Status, JObject Body)> Send(HttpMethod method, string path, object body, string activityBy = "Sample-Mobile")
+        {
+            var request = new HttpRequestMessage(method, path)
+            {
+                Content = new StringContent(body == null ? "" : JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")
+            };
+            if (activityBy != null)
+            {
+                request.Headers.Add("activityBy", activityBy);
+                request.Headers.Add("activityFrom", "127.0.0.1");
+            }
+            var response = await Client.SendAsync(request);
+            string text = await response.Content.ReadAsStringAsync();
+            return (response.StatusCode, text.StartsWith("{") ? JObject.Parse(text) : new JObject { ["text"] = text });
+        }
+
+        public static string LogText()
+        {
+            return string.Concat(Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "logs")).Select(file =>
+            {
+                using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd();
+            }));
+        }
+
+        public void Dispose()
+        {
+            Client.Dispose();
+            _host.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Service")]
+    public class ServiceCollection : ICollectionFixture<ServiceFixture>
+    {
+    }
+}
