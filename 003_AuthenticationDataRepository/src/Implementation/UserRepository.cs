@@ -194,9 +194,7 @@ namespace Authentication.DataRepository.Implementation
 
                 dm.ExecuteNonQuery();
 
-                // Returns the procedure's return value, not the @ResponseCode output that was
-                // added above.
-                return Task.FromResult(dm.ReturnValue);
+                return Task.FromResult(dm.data<int>("@ResponseCode"));
             }
         }
 
@@ -225,7 +223,7 @@ namespace Authentication.DataRepository.Implementation
                 // before use.
                 if(dm.data<string>("@ResetKey") != null)
                 {
-                    apiResponse.Response = JObject.FromObject(new { Code = dm.data<string>("@ResetKey") });
+                    apiResponse.Response = JObject.FromObject(new { resetKey = dm.data<string>("@ResetKey") });
                 }
                 
                 // The code comes from the procedure's return value, set whether or not a key came
