@@ -15,13 +15,17 @@ using Xunit;
 namespace Authentication.Tests
 {
     /// <summary>
-    /// The service as Program builds it, on a free local port.
+    /// The service as Program builds it, on a free local port, with the SQL Server stand-in on the
+    /// port of its "valribex.database" setting.
     /// </summary>
     public class ServiceFixture : IDisposable
     {
+        readonly SqlServerStandIn.TdsServer _database = new SqlServerStandIn.TdsServer(14330);
         readonly IWebHost _host;
 
         public HttpClient Client { get; }
+
+        public IServiceProvider Services => _host.Services;
 
         public ServiceFixture()
         {
@@ -64,6 +68,7 @@ namespace Authentication.Tests
         {
             Client.Dispose();
             _host.Dispose();
+            _database.Dispose();
         }
     }
 

@@ -1,0 +1,121 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Authentication.BusinessService.Interface;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Authentication.Tests
+{
+    /// <summary>
+    /// Jobs that run the stored procedures, over HTTP, against the SQL Server stand-in.
+    /// </summary>
+    [Collection("Service")]
+    public class DatabaseTests
+    {
+        readonly ServiceFixture _service;
+
+        public DatabaseTests(ServiceFixture service)
+        {
+            _service = service;
+        }
+
+        async Task<JObject> AddUser(string login, string password = "Secret1!")
+        {
+            var user = new JObject { ["login"] = login, ["password"] = password, ["contactId"] = new Random().Next(1000, int.MaxValue), ["companyReference"] = Guid.NewGuid(), ["contactReference"] = Guid.NewGuid() };
+            var added = await _service.Send(HttpMethod.Post, "/v1/api/User/", user);
+            Assert.Equal(HttpStatusCode.OK, added.Status);
+            Assert.Equal(100121, (int)added.Body["code"]);
+            return user;
+        }
+
+        Task<(HttpStatusCode Status, JObject Body)> Login(string login, string password)
+        {
+            return _service.Send(HttpMethod.Post, "/v1/api/Authenticate/", new { login, password });
+        }
+
+        static string NewLogin() => Guid.NewGuid().ToString("N") + "@example.com";
+
+        [Fact]
+        public async Task AddedUserLogsInWithAValidTokenAndItsReferences()
+        {
+            var user = await AddUser(NewLogin());
+
+            var login = await Login(((string)user["login"]).ToUpperInvariant(), "Secret1!");
+            Assert.Equal(HttpStatusCode.OK, login.Status);
+            Assert.Equal(100110, (int)login.Body["code"]);
+            var response = login.Body["response"];
+            Assert.True(_service.Services.GetRequiredService<IAuthService>().IsTokenValid((string)response["token"]));
+            Assert.Equal("Active", (string)response["status"]);
+            Assert.Equal((string)user["companyReference"], (string)response["compRef"]);
+            Assert.Equal((string)user["contactReference"], (string)response["conRef"]);
+            Assert.Equal((int)user["contactId"], (int)response["conId"]);
+
+            var wrong = await Login((string)user["login"], "wrong");
+            Assert.Equal(100111, (int)wrong.Body["code"]);
+            Assert.Equal(JTokenType.Null, wrong.Body["response"]["token"].Type);
+
+            var again = await _service.Send(HttpMethod.Post, "/v1/api/User/", user);
+            Assert.Equal(HttpStatusCode.Unauthorized, again.Status);
+            Assert.Equal(100122, (int)again.Body["code"]);
+        }
+
+        [Fact]
+        public async Task ChangedPasswordReplacesTheOldOneAndAWrongCurrentPasswordIsAnError()
+        {
+            string login = NewLogin();
+            await AddUser(login, "Old1!");
+
+            var changed = await _service.Send(HttpMethod.Put, "/v1/api/Authenticate/Password", new { login, oldPassword = "Old1!", newPassword = "New1!" });
+            Assert.Equal(HttpStatusCode.OK, changed.Status);
+            Assert.Equal(100112, (int)changed.Body["code"]);
+            Assert.Equal(100111, (int)(await Login(login, "Old1!")).Body["code"]);
+            Assert.Equal(100110, (int)(await Login(login, "New1!")).Body["code"]);
+
+            var refused = await _service.Send(HttpMethod.Put, "/v1/api/Authenticate/Password", new { login, oldPassword = "Old1!", newPassword = "Other1!" });
+            Assert.Equal(HttpStatusCode.BadRequest, refused.Status);
+            Assert.Equal(100113, (int)refused.Body["code"]);
+
+            var unknownKey = await _service.Send(HttpMethod.Post, "/v1/api/User/Password/Reset", new { resetKey = "nobody-holds-this", password = "New2!" });
+            Assert.Equal(HttpStatusCode.BadRequest, unknownKey.Status);
+            Assert.Equal(100113, (int)unknownKey.Body["code"]);
+        }
+
+        [Theory]
+        [InlineData("/v1/api/User/")]
+        [InlineData("/v2/api/User/")]
+        public async Task EditedUserLogsInWithItsNewLoginAndAnUnknownUserIsAnError(string path)
+        {
+            var user = await AddUser(NewLogin());
+            user["login"] = NewLogin();
+            user["companyReference"] = Guid.NewGuid();
+
+            var edited = await _service.Send(HttpMethod.Put, path, user);
+            Assert.Equal(HttpStatusCode.OK, edited.Status);
+            Assert.Equal(100127, (int)edited.Body["code"]);
+            Assert.Equal((string)user["companyReference"], (string)(await Login((string)user["login"], "Secret1!")).Body["response"]["compRef"]);
+
+            user["contactReference"] = Guid.NewGuid();
+            var unknown = await _service.Send(HttpMethod.Put, path, user);
+            Assert.Equal(HttpStatusCode.BadRequest, unknown.Status);
+            Assert.Equal(100126, (int)unknown.Body["code"]);
+        }
+
+        [Fact]
+        public async Task DisabledUserReportsItsStatusAtLogin()
+        {
+            var user = await AddUser(NewLogin());
+
+            var disabled = await _service.Send(HttpMethod.Put, $"/v1/api/User/{user["contactReference"]}/Status?status=Disabled", null);
+            Assert.Equal(HttpStatusCode.OK, disabled.Status);
+            Assert.Equal(100134, (int)disabled.Body["code"]);
+            Assert.Equal("Disabled", (string)(await Login((string)user["login"], "Secret1!")).Body["response"]["status"]);
+
+            var unknown = await _service.Send(HttpMethod.Put, $"/v1/api/User/{Guid.NewGuid()}/Status?status=Disabled", null);
+            Assert.Equal(HttpStatusCode.BadRequest, unknown.Status);
+            Assert.Equal(100126, (int)unknown.Body["code"]);
+        }
+    }
+}
