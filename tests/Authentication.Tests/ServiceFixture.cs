@@ -15,12 +15,13 @@ using Xunit;
 namespace Authentication.Tests
 {
     /// <summary>
-    /// The service as Program builds it, on a free local port, with the SQL Server stand-in on the
-    /// port of its "valribex.database" setting.
+    /// The service as Program builds it, on a free local port, with the SQL Server and notification
+    /// service stand-ins on the ports of its settings.
     /// </summary>
     public class ServiceFixture : IDisposable
     {
         readonly SqlServerStandIn.TdsServer _database = new SqlServerStandIn.TdsServer(14330);
+        readonly NotificationServiceStandIn.NotificationServer _mail = new NotificationServiceStandIn.NotificationServer(5080, Path.Combine(AppContext.BaseDirectory, "outbox"));
         readonly IWebHost _host;
 
         public HttpClient Client { get; }
@@ -55,6 +56,11 @@ namespace Authentication.Tests
             return (response.StatusCode, text.StartsWith("{") ? JObject.Parse(text) : new JObject { ["text"] = text });
         }
 
+        public string[] Mails(string receiver)
+        {
+            return Directory.GetFiles(_mail.Outbox).Select(File.ReadAllText).Where(m => m.StartsWith($"To: {receiver}\n")).ToArray();
+        }
+
         public static string LogText()
         {
             return string.Concat(Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "logs")).Select(file =>
@@ -69,6 +75,7 @@ namespace Authentication.Tests
             Client.Dispose();
             _host.Dispose();
             _database.Dispose();
+            _mail.Dispose();
         }
     }
 

@@ -1,7 +1,9 @@
 using System;
 using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using System.Web;
 using Authentication.BusinessService.Interface;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -10,14 +12,14 @@ using Xunit;
 namespace Authentication.Tests
 {
     /// <summary>
-    /// Jobs that run the stored procedures, over HTTP, against the SQL Server stand-in.
+    /// Jobs that run the stored procedures and send mail, over HTTP, against the stand-ins.
     /// </summary>
     [Collection("Service")]
-    public class DatabaseTests
+    public class UserJobTests
     {
         readonly ServiceFixture _service;
 
-        public DatabaseTests(ServiceFixture service)
+        public UserJobTests(ServiceFixture service)
         {
             _service = service;
         }
@@ -37,6 +39,18 @@ namespace Authentication.Tests
         }
 
         static string NewLogin() => Guid.NewGuid().ToString("N") + "@example.com";
+
+        async Task ResetPasswordWithMailedKey(string login, string linkStart)
+        {
+            string[] mails = _service.Mails(login);
+            Assert.Single(mails);
+            var key = Regex.Match(mails[0], Regex.Escape(linkStart + "/create-password?resetKey=") + "([^\"]+)\"").Groups[1].Value;
+
+            var reset = await _service.Send(HttpMethod.Post, "/v1/api/User/Password/Reset", new { resetKey = HttpUtility.UrlDecode(key), password = "Mailed1!" });
+            Assert.Equal(HttpStatusCode.OK, reset.Status);
+            Assert.Equal(100112, (int)reset.Body["code"]);
+            Assert.Equal(100110, (int)(await Login(login, "Mailed1!")).Body["code"]);
+        }
 
         [Fact]
         public async Task AddedUserLogsInWithAValidTokenAndItsReferences()
@@ -116,6 +130,33 @@ namespace Authentication.Tests
             var unknown = await _service.Send(HttpMethod.Put, $"/v1/api/User/{Guid.NewGuid()}/Status?status=Disabled", null);
             Assert.Equal(HttpStatusCode.BadRequest, unknown.Status);
             Assert.Equal(100126, (int)unknown.Body["code"]);
+        }
+    
+        [Fact]
+        public async Task ForgottenPasswordMailsALinkWhoseKeyResetsThePassword()
+        {
+            string login = NewLogin();
+            await AddUser(login);
+
+            var forget = await _service.Send(HttpMethod.Post, "/v1/api/User/Password/Forget", new { email = login, baseUrl = "https://app.example.com" });
+            Assert.Equal(HttpStatusCode.OK, forget.Status);
+            Assert.Equal(100129, (int)forget.Body["code"]);
+            await ResetPasswordWithMailedKey(login, "https://app.example.com");
+
+            string unknown = NewLogin();
+            var refused = await _service.Send(HttpMethod.Post, "/v1/api/User/Password/Forget", new { email = unknown, baseUrl = "https://app.example.com" });
+            Assert.Equal(HttpStatusCode.BadRequest, refused.Status);
+            Assert.Empty(_service.Mails(unknown));
+        }
+
+        [Fact]
+        public async Task AddedUserV2IsMailedACreatePasswordLink()
+        {
+            string login = NewLogin();
+            var added = await _service.Send(HttpMethod.Post, "/v2/api/User/", new { login, password = "Secret1!" });
+            Assert.Equal(HttpStatusCode.OK, added.Status);
+            Assert.Equal(100121, (int)added.Body["code"]);
+            await ResetPasswordWithMailedKey(login, "http://127.0.0.1:4200");
         }
     }
 }
