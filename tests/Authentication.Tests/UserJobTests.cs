@@ -1,6 +1,9 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Security.Claims;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
@@ -61,7 +64,10 @@ namespace Authentication.Tests
             Assert.Equal(HttpStatusCode.OK, login.Status);
             Assert.Equal(100110, (int)login.Body["code"]);
             var response = login.Body["response"];
-            Assert.True(_service.Services.GetRequiredService<IAuthService>().IsTokenValid((string)response["token"]));
+            var auth = _service.Services.GetRequiredService<IAuthService>();
+            Assert.True(auth.IsTokenValid((string)response["token"]));
+            string userData = auth.GetTokenClaims((string)response["token"]).Single(c => c.Type == ClaimTypes.UserData).Value;
+            Assert.DoesNotContain((string)user["contactId"], Encoding.UTF8.GetString(Convert.FromBase64String(userData)));
             Assert.Equal("Active", (string)response["status"]);
             Assert.Equal((string)user["companyReference"], (string)response["compRef"]);
             Assert.Equal((string)user["contactReference"], (string)response["conRef"]);
