@@ -31,23 +31,20 @@ namespace SqlServerStandIn
                     case "usp_userloginget":
                         rows = Login(parameters);
                         return 0;
-                    case "usp_useradd":
-                        parameters["@ResponseCode"] = AddUser(parameters);
-                        return 0;
-                    case "usp_useredit":
-                        parameters["@ResponseCode"] = EditUser(parameters);
-                        return 0;
-                    case "usp_userstatusupdate":
-                        parameters["@ResponseCode"] = UpdateStatus(parameters);
-                        return 0;
-                    case "usp_userchangepassword":
-                        parameters["@ResponseCode"] = ChangePassword(parameters);
-                        return 0;
                     case "usp_resetpasswordrequestadd":
                         return ResetPasswordRequestAdd(parameters);
-                    default:
-                        throw new KeyNotFoundException($"Could not find stored procedure '{procedure}'.");
                 }
+                // The other procedures report through their @ResponseCode output and return 0.
+                Func<IDictionary<string, object>, int> reportingProcedure = procedure.ToLowerInvariant() switch
+                {
+                    "usp_useradd" => AddUser,
+                    "usp_useredit" => EditUser,
+                    "usp_userstatusupdate" => UpdateStatus,
+                    "usp_userchangepassword" => ChangePassword,
+                    _ => throw new KeyNotFoundException($"Could not find stored procedure '{procedure}'.")
+                };
+                parameters["@ResponseCode"] = reportingProcedure(parameters);
+                return 0;
             }
         }
 
