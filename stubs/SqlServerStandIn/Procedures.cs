@@ -57,7 +57,7 @@ namespace SqlServerStandIn
             rows.Columns.Add("ContactReference", typeof(Guid));
 
             StoredUser user = ByLogin(parameters["@Login"]);
-            bool match = user != null && user.Password != null && user.Password == (string)parameters["@Password"];
+            bool match = HasPassword(user, parameters["@Password"]);
             if (match)
                 rows.Rows.Add(user.ContactId, user.Status, user.CompanyReference, user.ContactReference);
             parameters["@ResponseCode"] = match ? 100110 : 100111;
@@ -106,10 +106,8 @@ namespace SqlServerStandIn
         int ChangePassword(IDictionary<string, object> parameters)
         {
             var resetKey = (string)parameters["@ResetKey"];
-            StoredUser user = resetKey != null
-                ? _users.FirstOrDefault(u => u.ResetKey == resetKey)
-                : _users.FirstOrDefault(u => u == ByLogin(parameters["@Login"]) && u.Password != null && u.Password == (string)parameters["@OldPassword"]);
-            if (user == null)
+            StoredUser user = resetKey != null ? _users.FirstOrDefault(u => u.ResetKey == resetKey) : ByLogin(parameters["@Login"]);
+            if (user == null || resetKey == null && !HasPassword(user, parameters["@OldPassword"]))
                 return 100113;
             user.Password = (string)parameters["@Password"];
             user.ResetKey = null;
@@ -121,6 +119,11 @@ namespace SqlServerStandIn
             StoredUser user = ByLogin(parameters["@Login"]);
             parameters["@ResetKey"] = user == null ? null : user.ResetKey = RandomNumberGenerator.GetString(ResetKeyCharacters, 20);
             return user == null ? 100128 : 100129;
+        }
+
+        static bool HasPassword(StoredUser user, object password)
+        {
+            return user?.Password != null && user.Password == (string)password;
         }
 
         StoredUser ByLogin(object login)
