@@ -44,7 +44,7 @@ namespace Valribex.Utilities.DataAccess.Core
         /// </summary>
         public void Add(string name, SqlDbType type, ParameterDirection direction, object value)
         {
-            _command.Parameters.Add(new SqlParameter(name, type) { Direction = direction, Value = value ?? DBNull.Value });
+            Add(name, type, 0, direction, value);
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace Valribex.Utilities.DataAccess.Core
         /// </summary>
         public void Add(string name, SqlDbType type, int size, ParameterDirection direction)
         {
-            _command.Parameters.Add(new SqlParameter(name, type, size) { Direction = direction });
+            Add(name, type, size, direction, null);
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace Valribex.Utilities.DataAccess.Core
         /// </summary>
         public void Add(string name, SqlDbType type, ParameterDirection direction)
         {
-            _command.Parameters.Add(new SqlParameter(name, type) { Direction = direction });
+            Add(name, type, 0, direction, null);
         }
 
         /// <summary>
