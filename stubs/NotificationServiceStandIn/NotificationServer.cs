@@ -93,17 +93,18 @@ namespace NotificationServiceStandIn
 
             string receiver = Argument("receiver");
             string subject = Argument("subject");
+            string messageType = Argument("messageType");
             var message = new StringBuilder()
                 .AppendLine($"To: {receiver}")
                 .AppendLine($"Bcc: {Argument("bcc")}")
                 .AppendLine($"Subject: {subject}")
                 .AppendLine($"Html: {Argument("isHtml")}")
-                .AppendLine($"Message-Type: {Argument("messageType")}")
+                .AppendLine($"Message-Type: {messageType}")
                 .AppendLine($"Environment: {Argument("environment")}")
                 .AppendLine()
                 .Append(Argument("body"));
             File.WriteAllText(Path.Combine(Outbox, $"{DateTime.UtcNow:yyyyMMddHHmmssfff}-{Guid.NewGuid():N}.txt"), message.ToString());
-            Console.WriteLine($"Sent {Argument("messageType")} to {receiver}: {subject}");
+            Console.WriteLine($"Sent {messageType} to {receiver}: {subject}");
         }
 
         /// <summary>
