@@ -23,6 +23,9 @@ using NLog.Extensions.Logging;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Rewrite;
 using System;
+using System.Text;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.IdentityModel.Tokens;
 
 namespace AuthenticationService.API
 {
@@ -51,7 +54,13 @@ namespace AuthenticationService.API
 			});
 			services.RegisterSwagger();
 			services.AddCors(o => o.AddPolicy("AllowAll", p => p.AllowAnyOrigin().AllowAnyMethod().AllowAnyHeader()));
-			services.AddAuthentication();
+			// Bearer tokens are checked against the issuer, audience and key that JWTService signs them with.
+			services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer(o => o.TokenValidationParameters = new TokenValidationParameters
+			{
+				ValidIssuer = Configuration.GetValue<string>("JWT:Issuer"),
+				ValidAudience = Configuration.GetValue<string>("JWT:Audience"),
+				IssuerSigningKey = new SymmetricSecurityKey(Encoding.ASCII.GetBytes(Configuration.GetValue<string>("JWT:SecretKey")))
+			});
 			services.ConfigureDictionary<ResponseCodes>(Configuration.GetSection("ResponseCodes"));
 			services.AddSingleton(new MapperConfiguration(AutoMapping).CreateMapper());
 

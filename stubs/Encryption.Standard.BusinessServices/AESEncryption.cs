@@ -1,5 +1,5 @@
 // Stand-in for Encryption.Standard.BusinessServices' AESEncryption: real AES from
-// System.Security.Cryptography, with only the member the project calls.
+// System.Security.Cryptography, with only the members the project calls.
 using System;
 using System.Security.Cryptography;
 using System.Text;
@@ -25,6 +25,19 @@ namespace Encryption.Standard.BusinessServices
                 aes.IV.CopyTo(result, 0);
                 cipher.CopyTo(result, aes.IV.Length);
                 return Convert.ToBase64String(result);
+            }
+        }
+
+        /// <summary>
+        /// Decrypts what EncryptString gave for the same key text.
+        /// </summary>
+        public static string DecryptString(string cipherText, string key)
+        {
+            byte[] data = Convert.FromBase64String(cipherText);
+            using (Aes aes = Aes.Create())
+            {
+                aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(key));
+                return Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(aes.IV.Length), data.AsSpan(0, aes.IV.Length)));
             }
         }
     }

@@ -83,13 +83,12 @@ namespace SqlServerStandIn
         int EditUser(IDictionary<string, object> parameters)
         {
             StoredUser user = ByContactReference(parameters["@ContactReference"]);
-            if (user == null)
+            if (user == null || user.ContactId != (int)parameters["@ContactId"])
                 return 100126;
             StoredUser holder = ByLogin(parameters["@Login"]);
             if (holder != null && holder != user)
                 return 100122;
             user.Login = (string)parameters["@Login"];
-            user.ContactId = (int)parameters["@ContactId"];
             user.CompanyReference = (Guid)parameters["@CompanyReference"];
             return 100127;
         }

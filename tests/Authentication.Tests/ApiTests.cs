@@ -63,17 +63,17 @@ namespace Authentication.Tests
         public async Task UnexpectedExceptionAnswers500AndFiltersAndErrorHandlerWriteTheLog()
         {
             string login = Guid.NewGuid().ToString();
-            var thrown = await _service.Send(HttpMethod.Put, "/v1/api/User/", new { login, contactId = 1, companyReference = "not-a-guid", contactReference = "not-a-guid" });
+            var thrown = await _service.Send(HttpMethod.Post, "/v1/api/User/", new { login, password = "Secret1!", companyReference = "not-a-guid" });
             Assert.Equal(HttpStatusCode.InternalServerError, thrown.Status);
             Assert.Equal("Unexpected Error", (string)thrown.Body["text"]);
 
-            var traced = await _service.Send(HttpMethod.Put, "/v2/api/User/", new { login }, activityBy: null);
+            var traced = await _service.Send(HttpMethod.Post, "/v2/api/User/", new { login }, activityBy: null);
             Assert.Equal(HttpStatusCode.BadRequest, traced.Status);
 
             string log = ServiceFixture.LogText();
-            Assert.Contains("|LogAspect|Entering AuthenticationService.API.Controllers.UserController.Put", log.Replace("Authentication.BusinessObjects.Attribute.", ""));
+            Assert.Contains("|LogAspect|Entering AuthenticationService.API.Controllers.UserController.Post", log.Replace("Authentication.BusinessObjects.Attribute.", ""));
             Assert.Contains("|ErrorLogger|Unrecognized Guid format.", log);
-            Assert.Contains(login, log.Split('\n').Single(l => l.Contains("TraceApi|") && l.Contains("UserV2Controller.Put") && l.Contains(login)));
+            Assert.Contains(login, log.Split('\n').Single(l => l.Contains("TraceApi|") && l.Contains("UserV2Controller.Post") && l.Contains(login)));
         }
     }
 }

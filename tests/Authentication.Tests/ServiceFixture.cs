@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using AuthenticationService.API;
@@ -40,7 +41,7 @@ namespace Authentication.Tests
             Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(address) };
         }
 
-        public async Task<(HttpStatusCode Status, JObject Body)> Send(HttpMethod method, string path, object body, string activityBy = "Sample-Mobile")
+        public async Task<(HttpStatusCode Status, JObject Body)> Send(HttpMethod method, string path, object body, string activityBy = "Sample-Mobile", string token = null)
         {
             var request = new HttpRequestMessage(method, path)
             {
@@ -51,6 +52,8 @@ namespace Authentication.Tests
                 request.Headers.Add("activityBy", activityBy);
                 request.Headers.Add("activityFrom", "127.0.0.1");
             }
+            if (token != null)
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             var response = await Client.SendAsync(request);
             string text = await response.Content.ReadAsStringAsync();
             return (response.StatusCode, text.StartsWith("{") ? JObject.Parse(text) : new JObject { ["text"] = text });

@@ -106,19 +106,24 @@ namespace Authentication.Tests
         [Theory]
         [InlineData("/v1/api/User/")]
         [InlineData("/v2/api/User/")]
-        public async Task EditedUserLogsInWithItsNewLoginAndAnUnknownUserIsAnError(string path)
+        public async Task EditedUserLogsInWithItsNewLoginAndOnlyItsOwnTokenEditsIt(string path)
         {
             var user = await AddUser(NewLogin());
+            var other = await AddUser(NewLogin());
+            string token = (string)(await Login((string)user["login"], "Secret1!")).Body["response"]["token"];
             user["login"] = NewLogin();
             user["companyReference"] = Guid.NewGuid();
 
-            var edited = await _service.Send(HttpMethod.Put, path, user);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _service.Send(HttpMethod.Put, path, user)).Status);
+            Assert.Equal(HttpStatusCode.Forbidden, (await _service.Send(HttpMethod.Put, path, other, token: token)).Status);
+
+            var edited = await _service.Send(HttpMethod.Put, path, user, token: token);
             Assert.Equal(HttpStatusCode.OK, edited.Status);
             Assert.Equal(100127, (int)edited.Body["code"]);
             Assert.Equal((string)user["companyReference"], (string)(await Login((string)user["login"], "Secret1!")).Body["response"]["compRef"]);
 
             user["contactReference"] = Guid.NewGuid();
-            var unknown = await _service.Send(HttpMethod.Put, path, user);
+            var unknown = await _service.Send(HttpMethod.Put, path, user, token: token);
             Assert.Equal(HttpStatusCode.BadRequest, unknown.Status);
             Assert.Equal(100126, (int)unknown.Body["code"]);
         }

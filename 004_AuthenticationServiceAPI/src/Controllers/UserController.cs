@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using System.Security.Claims;
 using System.Threading.Tasks;
 using AuthenticationService.API.Model;
 using AuthenticationService.API.Model.Examples;
@@ -11,6 +12,8 @@ using AutoMapper;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
+using Encryption.Standard.BusinessServices;
+using Newtonsoft.Json.Linq;
 using Swashbuckle.AspNetCore.Filters;
 using Authentication.BusinessObjects.Attribute;
 
@@ -72,7 +75,7 @@ namespace AuthenticationService.API.Controllers
             return Ok(addedUser);
         }
 
-        [AllowAnonymous]
+        [Authorize]
         [HttpPut]
         [SwaggerRequestExample(typeof(UserPutDto), typeof(UserDtoExample))]
         [LogAspect]
@@ -103,6 +106,10 @@ namespace AuthenticationService.API.Controllers
             }
 
             var user = _mapper.Map<UserPutDto, User>(userDto);
+            // Only the contact that the bearer token was issued to may edit its profile.
+            var claims = JObject.Parse(AESEncryption.DecryptString(HttpContext.User.FindFirst(ClaimTypes.UserData).Value, _configuration.GetValue<string>("EncryptionSecretKey")));
+            if (claims.Value<int>("cid") != user.ContactId)
+                return Forbid();
             user.ActivityBy = activityBy;
             user.ActivityFrom = activityFrom;
             var editedUser = await _userService.EditUser(user);

@@ -1,5 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using System.Security.Claims;
 using System.Threading.Tasks;
 using AuthenticationService.API.Model;
 using AuthenticationService.API.Model.Examples;
@@ -9,6 +10,8 @@ using AutoMapper;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
+using Encryption.Standard.BusinessServices;
+using Newtonsoft.Json.Linq;
 using Overmore.Logging.WebApi.Standard;
 using Swashbuckle.AspNetCore.Filters;
 
@@ -75,7 +78,7 @@ namespace AuthenticationService.API.Controllers
         }
 
         [TraceApi]
-        [AllowAnonymous]
+        [Authorize]
         [HttpPut]
         [SwaggerRequestExample(typeof(UserPutDto), typeof(UserDtoExample))]
         public async Task<IActionResult> Put([FromHeader][Required]string activityBy, [FromHeader][Required]string activityFrom, [FromBody][Required]UserPutDto userDto)
@@ -100,6 +103,10 @@ namespace AuthenticationService.API.Controllers
             }
 
             var member = _mapper.Map<UserPutDto, User>(userDto);
+            // Only the contact that the bearer token was issued to may edit its profile.
+            var claims = JObject.Parse(AESEncryption.DecryptString(HttpContext.User.FindFirst(ClaimTypes.UserData).Value, _configuration.GetValue<string>("EncryptionSecretKey")));
+            if (claims.Value<int>("cid") != member.ContactId)
+                return Forbid();
             member.ActivityBy = activityBy;
             member.ActivityFrom = activityFrom;
 
