@@ -78,7 +78,7 @@ namespace Authentication.Tests
             Assert.Equal(JTokenType.Null, wrong.Body["response"]["token"].Type);
 
             var again = await _service.Send(HttpMethod.Post, "/v1/api/User/", user);
-            Assert.Equal(HttpStatusCode.Unauthorized, again.Status);
+            Assert.Equal(HttpStatusCode.BadRequest, again.Status);
             Assert.Equal(100122, (int)again.Body["code"]);
         }
 

@@ -70,7 +70,7 @@ namespace AuthenticationService.API.Controllers
             var addedUser = await _userService.AddUser(user);
             if (addedUser?.Code != 100121)
             {
-                return StatusCode(401, addedUser);
+                return StatusCode(400, addedUser);
             }
             return Ok(addedUser);
         }

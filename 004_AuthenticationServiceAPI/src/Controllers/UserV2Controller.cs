@@ -73,7 +73,7 @@ namespace AuthenticationService.API.Controllers
             }
             else
             {
-                return StatusCode(401, result);
+                return StatusCode(400, result);
             }
         }
 
