@@ -209,7 +209,8 @@ namespace AuthenticationService.API.Controllers
                 || string.IsNullOrWhiteSpace(status)
                 || string.IsNullOrWhiteSpace(activityBy)
                 || string.IsNullOrWhiteSpace(activityFrom)
-                || !Enum.TryParse(status, true, out Status statusFlag))
+                || !Enum.TryParse(status, true, out Status statusFlag)
+                || !Enum.IsDefined(typeof(Status), statusFlag))
             {
                 return BadRequest(new
                 {
