@@ -22,7 +22,7 @@ namespace Authentication.Tests
     public class ServiceFixture : IDisposable
     {
         readonly SqlServerStandIn.TdsServer _database = new SqlServerStandIn.TdsServer(14330);
-        readonly NotificationServiceStandIn.NotificationServer _mail = new NotificationServiceStandIn.NotificationServer(5080, Path.Combine(AppContext.BaseDirectory, "outbox"));
+        NotificationServiceStandIn.NotificationServer _mail = NewMailServer();
         readonly IWebHost _host;
 
         public HttpClient Client { get; }
@@ -57,6 +57,24 @@ namespace Authentication.Tests
             var response = await Client.SendAsync(request);
             string text = await response.Content.ReadAsStringAsync();
             return (response.StatusCode, text.StartsWith("{") ? JObject.Parse(text) : new JObject { ["text"] = text });
+        }
+
+        static NotificationServiceStandIn.NotificationServer NewMailServer() => new NotificationServiceStandIn.NotificationServer(5080, Path.Combine(AppContext.BaseDirectory, "outbox"));
+
+        /// <summary>
+        /// Runs the action with the notification service stand-in stopped, then starts it again.
+        /// </summary>
+        public async Task WithoutMail(Func<Task> action)
+        {
+            _mail.Dispose();
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                _mail = NewMailServer();
+            }
         }
 
         public string[] Mails(string receiver)

@@ -168,6 +168,9 @@ namespace Authentication.Tests
             Assert.Equal(HttpStatusCode.OK, added.Status);
             Assert.Equal(100121, (int)added.Body["code"]);
             await ResetPasswordWithMailedKey(login, "http://127.0.0.1:4200");
+
+            await _service.WithoutMail(async () =>
+                Assert.Equal(HttpStatusCode.InternalServerError, (await _service.Send(HttpMethod.Post, "/v2/api/User/", new { login = NewLogin(), password = "Secret1!" })).Status));
         }
     }
 }

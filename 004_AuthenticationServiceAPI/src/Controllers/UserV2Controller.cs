@@ -68,7 +68,7 @@ namespace AuthenticationService.API.Controllers
             //SEND VERIFICATION EMAIL TO MEMBER                
             if (result?.Code == 100121)
             {
-                ResetPasswordEmail(member);
+                await ResetPasswordEmail(member);
                 return Ok(result);                
             }
             else
@@ -122,10 +122,10 @@ namespace AuthenticationService.API.Controllers
         }
 
         [TraceApi]
-        private void ResetPasswordEmail(User user)
+        private Task ResetPasswordEmail(User user)
         {
             //SEND RESET PASSWORD LINK
-             _userService.ResetPasswordRequestAddEdit(user, _baseUrl, "NewUser");
+             return _userService.ResetPasswordRequestAddEdit(user, _baseUrl, "NewUser");
         }
     }
 }
