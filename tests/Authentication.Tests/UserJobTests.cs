@@ -154,6 +154,9 @@ namespace Authentication.Tests
             Assert.Equal(100129, (int)forget.Body["code"]);
             await ResetPasswordWithMailedKey(login, "https://app.example.com");
 
+            var noScheme = await _service.Send(HttpMethod.Post, "/v1/api/User/Password/Forget", new { email = login, baseUrl = "app.example.com" });
+            Assert.Equal(HttpStatusCode.BadRequest, noScheme.Status);
+
             string unknown = NewLogin();
             var refused = await _service.Send(HttpMethod.Post, "/v1/api/User/Password/Forget", new { email = unknown, baseUrl = "https://app.example.com" });
             Assert.Equal(HttpStatusCode.BadRequest, refused.Status);

@@ -130,7 +130,7 @@ namespace AuthenticationService.API.Controllers
             if (data == null ||
                 string.IsNullOrWhiteSpace(activityBy) ||
                 string.IsNullOrWhiteSpace(activityFrom) ||
-                !Uri.TryCreate(data.BaseUrl, UriKind.RelativeOrAbsolute, out Uri _))
+                !Uri.TryCreate(data.BaseUrl, UriKind.Absolute, out Uri _))
             {
                 return BadRequest(new
                 {
