@@ -79,7 +79,7 @@ namespace AuthenticationService.API
 		public void Configure(IApplicationBuilder app, IHostingEnvironment env, ILoggerFactory loggerFactory, IApiVersionDescriptionProvider provider)
 		{
 			// Rewrite initial / request to our docs
-			var options = new Microsoft.AspNetCore.Rewrite.RewriteOptions()
+			var options = new RewriteOptions()
 				.AddRedirect("^$", "swagger");
 
 			app.UseRewriter(options);
@@ -150,7 +150,7 @@ namespace AuthenticationService.API
 		/// </summary>
 		private void RegisterBusinessServiceComponents(ContainerBuilder containerBuilder)
 		{
-			var jwtSettingBParameters = new[]
+			var jwtSettingParameters = new[]
 			{
 				new NamedPropertyParameter("SecretKey", Configuration.GetValue<string>("JWT:SecretKey")),
 				new NamedPropertyParameter("SecurityAlgorithm", Configuration.GetValue<string>("JWT:SecurityAlgorithm")),
@@ -178,7 +178,7 @@ namespace AuthenticationService.API
 
 			containerBuilder.RegisterType<NotificationService>().As<INotificationService>().WithProperties(notificationServiceParameters);
 			containerBuilder.RegisterType<UserService>().As<IUserService>().WithProperties(userParameters);
-			containerBuilder.RegisterType<JWTContainer>().As<IAuthContainer>().WithProperties(jwtSettingBParameters);
+			containerBuilder.RegisterType<JWTContainer>().As<IAuthContainer>().WithProperties(jwtSettingParameters);
 			containerBuilder.RegisterType<JWTService>().As<IAuthService>();
 		}
 
