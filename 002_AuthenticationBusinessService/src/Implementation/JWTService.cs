@@ -65,7 +65,7 @@ namespace Authentication.BusinessService.Implementation
             var tokenDescripter = new SecurityTokenDescriptor
             {
                 Subject = new ClaimsIdentity(claims),
-                Expires = DateTime.UtcNow.AddMinutes(Convert.ToInt32(_authContainer.ExpireMinutes)),
+                Expires = DateTime.UtcNow.AddMinutes(_authContainer.ExpireMinutes),
                 SigningCredentials = new SigningCredentials(GetSymmetricSecurityKey(), _authContainer.SecurityAlgorithm),
                 Issuer = _authContainer.ValidIssuer,
                 Audience = _authContainer.ValidAudience
