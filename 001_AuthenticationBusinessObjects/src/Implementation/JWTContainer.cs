@@ -11,10 +11,10 @@ namespace Authentication.BusinessObjects.Implementation
     public class JWTContainer : IAuthContainer
     {
         /// <summary>
-        /// Gets or sets the get expire minutes.
+        /// Gets or sets the expire minutes.
         /// </summary>
         /// <value>
-        /// The get expire minutes.
+        /// The expire minutes.
         /// </value>
         public int ExpireMinutes { get; set; }
         /// <summary>

@@ -67,10 +67,10 @@ namespace Authentication.BusinessObjects.Implementation
         /// </value>
         public DateTime ActivityOn { get; set; }
         /// <summary>
-        /// Gets or sets the record.
+        /// Gets or sets the activity from.
         /// </summary>
         /// <value>
-        /// The record.
+        /// The activity from.
         /// </value>
         public string ActivityFrom { get; set; }
         /// <summary>

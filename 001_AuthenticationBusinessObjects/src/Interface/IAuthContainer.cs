@@ -22,10 +22,10 @@ namespace Authentication.BusinessObjects.Interface
         /// </value>
         string SecurityAlgorithm { get; set; }
         /// <summary>
-        /// Gets or sets the get expire minutes.
+        /// Gets or sets the expire minutes.
         /// </summary>
         /// <value>
-        /// The get expire minutes.
+        /// The expire minutes.
         /// </value>
         int ExpireMinutes { get; set; }
         /// <summary>

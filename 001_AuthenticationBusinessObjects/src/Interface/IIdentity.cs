@@ -29,10 +29,10 @@ namespace Authentication.BusinessObjects.Interface
         /// </value>
         DateTime ActivityOn { get; set; }
         /// <summary>
-        /// Gets or sets the record.
+        /// Gets or sets the activity from.
         /// </summary>
         /// <value>
-        /// The record.
+        /// The activity from.
         /// </value>
         string ActivityFrom { get; set; }
     }
