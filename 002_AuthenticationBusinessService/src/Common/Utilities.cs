@@ -20,9 +20,9 @@ namespace Authentication.BusinessService.Common
             }
         }
         /// <summary>
-        /// Despite its name, this returns the raw file text and does no JSON parsing.
+        /// Returns the raw file text, with the path resolved the same way.
         /// </summary>
-        public static string GetContentFromJson(string filePath)
+        public static string GetContentFromFile(string filePath)
         {
             using (var reader = new StreamReader(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, filePath)))
                 return reader.ReadToEnd();

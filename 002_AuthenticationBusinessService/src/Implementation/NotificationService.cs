@@ -24,7 +24,7 @@ namespace Authentication.BusinessService.Implementation
             // every send.
             var emailTemplate = new EmailTemplate
             {
-                Body = Utilities.GetContentFromJson(template),
+                Body = Utilities.GetContentFromFile(template),
                 EmailArguments = new List<string>(),
                 Subject = subject,
                 Format = "html"
