@@ -15,14 +15,14 @@ using Xunit;
 namespace Authentication.Tests
 {
     /// <summary>
-    /// Jobs that run the stored procedures and send mail, over HTTP, against the stand-ins.
+    /// User calls that run the stored procedures and send mail, over HTTP, against the stand-ins.
     /// </summary>
     [Collection("Service")]
-    public class UserJobTests
+    public class UserTests
     {
         readonly ServiceFixture _service;
 
-        public UserJobTests(ServiceFixture service)
+        public UserTests(ServiceFixture service)
         {
             _service = service;
         }
